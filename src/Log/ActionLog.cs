@@ -1,0 +1,12 @@
+namespace WelmeTor.Log
+{
+    /// <summary>
+    /// Kind of user action recorded in the action log.
+    /// </summary>
+    public enum ActionLog
+    {
+        Select,
+        Click,
+        DoubleClick
+    }
+}

@@ -1,0 +1,12 @@
+namespace WelmeTor.Model
+{
+    /// <summary>
+    /// Which outputs a mute command targets.
+    /// </summary>
+    public enum MuteType
+    {
+        AudioVideo,
+        Audio,
+        Video
+    }
+}
