@@ -30,9 +30,8 @@ namespace WelmeTor.DataAccess
                 return true;
             }
 
-            // Any host name containing "255" is refused, which keeps broadcast addresses out but
-            // also blocks hosts such as 10.0.255.1.
-            if (String.IsNullOrEmpty(_hostName) || _hostName.Contains("255"))
+            // A broadcast address (last part 255) is refused; hosts such as 10.0.255.1 are not.
+            if (String.IsNullOrEmpty(_hostName) || _hostName.EndsWith(".255"))
             {
                 return false;
             }
@@ -68,14 +67,11 @@ namespace WelmeTor.DataAccess
                     Log.ZLogger.Warn($"Exception on TcpClient.ConnectAsync: {e.GetType().FullName} - {e.Message}");
                     Log.ZLogger.Warn($"Stack Trace: {e.StackTrace}");
 
-                    // retryCount is increased both here and further down, so each failed attempt
-                    // counts twice against the limit of 3.
                     if (IsRetryOver(e, retryCount++, 3) == true)
                     {
                         return false;
                     }
 
-                    retryCount++;
                     continue;
                 }
             }

@@ -77,7 +77,7 @@ namespace WelmeTor.Model
                 else
                 {
                     // 通信ができないので、FirmwareDDPは非対応に変更する
-                    pj.FirmwareDDP = PjConstils.NotSupportedStr;
+                    pj.FirmwareDDP = ZCommandConstants.DISPLAY_STR_FOR_ZCMD_NOT_SUPPORT_OR_LOADING_FAILED;
 
                     // Cleared so TraceOnlyDetail skips this unit until a later full read finds a
                     // valid version.
@@ -270,12 +270,12 @@ namespace WelmeTor.Model
                 errorBuilder.Append(divideSymbol);
 
                 // レスポンスに合わせて異常箇所を挿入
-                if (response == PjConstils.NotSupportedStr && string.IsNullOrEmpty(response))
+                if (response == ZCommandConstants.DISPLAY_STR_FOR_ZCMD_NOT_SUPPORT_OR_LOADING_FAILED && string.IsNullOrEmpty(response))
                 {
                     // This branch needs the response to be the not-supported text and also null or
                     // empty at once, so the code never reaches it unless that text is itself
                     // empty.
-                    errorBuilder.Append("-h-min / " + PjConstils.NotSupportedStr + " / -times");
+                    errorBuilder.Append("-h-min / " + ZCommandConstants.DISPLAY_STR_FOR_ZCMD_NOT_SUPPORT_OR_LOADING_FAILED + " / -times");
                 }
                 else if (response == "0x0000_0x0000_0x0000")
                 {
@@ -403,32 +403,32 @@ namespace WelmeTor.Model
         private void SetAllPropertiesForNotSupport(Zprojector pj)
         {
             // DDPバージョン
-            pj.FirmwareDDP = PjConstils.NotSupportedStr;
+            pj.FirmwareDDP = ZCommandConstants.DISPLAY_STR_FOR_ZCMD_NOT_SUPPORT_OR_LOADING_FAILED;
 
             // LANバージョン
-            pj.FirmwareLAN = PjConstils.NotSupportedStr;
+            pj.FirmwareLAN = ZCommandConstants.DISPLAY_STR_FOR_ZCMD_NOT_SUPPORT_OR_LOADING_FAILED;
 
             // 温度
-            pj.TempT1 = PjConstils.NotSupportedStr;
-            pj.TempT2 = PjConstils.NotSupportedStr;
+            pj.TempT1 = ZCommandConstants.DISPLAY_STR_FOR_ZCMD_NOT_SUPPORT_OR_LOADING_FAILED;
+            pj.TempT2 = ZCommandConstants.DISPLAY_STR_FOR_ZCMD_NOT_SUPPORT_OR_LOADING_FAILED;
 
             // ファンスピードをリセット
             var targetSpeeds = new List<string>();
             var currentSpeeds = new List<string>();
             for (var idx = 1; idx <= 10; idx++)
             {
-                targetSpeeds.Add(PjConstils.NotSupportedStr);
-                currentSpeeds.Add(PjConstils.NotSupportedStr);
+                targetSpeeds.Add(ZCommandConstants.DISPLAY_STR_FOR_ZCMD_NOT_SUPPORT_OR_LOADING_FAILED);
+                currentSpeeds.Add(ZCommandConstants.DISPLAY_STR_FOR_ZCMD_NOT_SUPPORT_OR_LOADING_FAILED);
             }
 
             pj.FanTargetSpeeds = targetSpeeds;
             pj.FanCurrentSpeeds = currentSpeeds;
 
             // エラー情報クリア
-            pj.DetailError = PjConstils.NotSupportedStr;
+            pj.DetailError = ZCommandConstants.DISPLAY_STR_FOR_ZCMD_NOT_SUPPORT_OR_LOADING_FAILED;
 
             // LED消灯要因クリア
-            pj.LedIndicator = PjConstils.NotSupportedStr;
+            pj.LedIndicator = ZCommandConstants.DISPLAY_STR_FOR_ZCMD_NOT_SUPPORT_OR_LOADING_FAILED;
         }
     }
 }

@@ -75,7 +75,7 @@ namespace WelmeTor.Model
                 else
                 {
                     // 通信ができないので、FirmwareMainは非対応に変更する
-                    pj.FirmwareMain = PjConstils.NotSupportedStr;
+                    pj.FirmwareMain = ZCommandConstants.DISPLAY_STR_FOR_ZCMD_NOT_SUPPORT_OR_LOADING_FAILED;
 
                     pj.IsDetailCommandSupport = false;
 
@@ -286,7 +286,7 @@ namespace WelmeTor.Model
             }
             else
             {
-                pj.DetailError = PjConstils.NotSupportedStr;
+                pj.DetailError = ZCommandConstants.DISPLAY_STR_FOR_ZCMD_NOT_SUPPORT_OR_LOADING_FAILED;
             }
         }
 
@@ -296,24 +296,24 @@ namespace WelmeTor.Model
         /// <param name="pj">Zプロジェクターオブジェクト</param>
         private void SetAllPropertiesForNotSupport(Zprojector pj)
         {
-            pj.FirmwareMain = PjConstils.NotSupportedStr;
-            pj.FirmwareF_MCU = PjConstils.NotSupportedStr;
-            pj.FirmwareA_MCU = PjConstils.NotSupportedStr;
-            pj.FirmwareScaler = PjConstils.NotSupportedStr;
-            pj.FirmwareLAN = PjConstils.NotSupportedStr;
-            pj.FirmwareFormatter = PjConstils.NotSupportedStr;
-            pj.FirmwareHDBaseT = PjConstils.NotSupportedStr;
-            pj.TempSystem = PjConstils.NotSupportedStr;
-            pj.TempDMDBoard = PjConstils.NotSupportedStr;
-            pj.TempEnvironment = PjConstils.NotSupportedStr;
-            pj.TempPW = PjConstils.NotSupportedStr;
+            pj.FirmwareMain = ZCommandConstants.DISPLAY_STR_FOR_ZCMD_NOT_SUPPORT_OR_LOADING_FAILED;
+            pj.FirmwareF_MCU = ZCommandConstants.DISPLAY_STR_FOR_ZCMD_NOT_SUPPORT_OR_LOADING_FAILED;
+            pj.FirmwareA_MCU = ZCommandConstants.DISPLAY_STR_FOR_ZCMD_NOT_SUPPORT_OR_LOADING_FAILED;
+            pj.FirmwareScaler = ZCommandConstants.DISPLAY_STR_FOR_ZCMD_NOT_SUPPORT_OR_LOADING_FAILED;
+            pj.FirmwareLAN = ZCommandConstants.DISPLAY_STR_FOR_ZCMD_NOT_SUPPORT_OR_LOADING_FAILED;
+            pj.FirmwareFormatter = ZCommandConstants.DISPLAY_STR_FOR_ZCMD_NOT_SUPPORT_OR_LOADING_FAILED;
+            pj.FirmwareHDBaseT = ZCommandConstants.DISPLAY_STR_FOR_ZCMD_NOT_SUPPORT_OR_LOADING_FAILED;
+            pj.TempSystem = ZCommandConstants.DISPLAY_STR_FOR_ZCMD_NOT_SUPPORT_OR_LOADING_FAILED;
+            pj.TempDMDBoard = ZCommandConstants.DISPLAY_STR_FOR_ZCMD_NOT_SUPPORT_OR_LOADING_FAILED;
+            pj.TempEnvironment = ZCommandConstants.DISPLAY_STR_FOR_ZCMD_NOT_SUPPORT_OR_LOADING_FAILED;
+            pj.TempPW = ZCommandConstants.DISPLAY_STR_FOR_ZCMD_NOT_SUPPORT_OR_LOADING_FAILED;
 
             // The placeholder lists keep the same lengths as the polled lists, 6 temperatures and
             // 16 fans.
             var tempList = new List<string>();
             for (var idx = 1; idx <= MAX_BLD_TEMP_COUNT; idx++)
             {
-                tempList.Add(PjConstils.NotSupportedStr);
+                tempList.Add(ZCommandConstants.DISPLAY_STR_FOR_ZCMD_NOT_SUPPORT_OR_LOADING_FAILED);
             }
 
             pj.TempBLDs = tempList;
@@ -321,12 +321,12 @@ namespace WelmeTor.Model
             var fanList = new List<string>();
             for (var idx = 1; idx <= MAX_FAN_COUNT; idx++)
             {
-                fanList.Add(PjConstils.NotSupportedStr);
+                fanList.Add(ZCommandConstants.DISPLAY_STR_FOR_ZCMD_NOT_SUPPORT_OR_LOADING_FAILED);
             }
 
             pj.FanInfos = fanList;
 
-            pj.DetailError = PjConstils.NotSupportedStr;
+            pj.DetailError = ZCommandConstants.DISPLAY_STR_FOR_ZCMD_NOT_SUPPORT_OR_LOADING_FAILED;
         }
     }
 }
