@@ -21,12 +21,16 @@ namespace WelmeTor.Tests
         public const string OldFpZ = "127.0.0.6";
         public const string NoProjector = "127.0.0.99";
         public const string Password = "secret";
+        public const int Timeout = 3000;
 
         public ProjectorStubServer Server { get; }
 
         public StubFixture()
         {
-            ZprojectorControl.Timeout = 1000;
+            // The stand-in runs in this process, on the thread pool that the program's blocking
+            // reads also use: enough threads keep its replies within the read timeout.
+            System.Threading.ThreadPool.SetMinThreads(32, 32);
+            ZprojectorControl.Timeout = Timeout;
             Server = new ProjectorStubServer(new[]
             {
                 FpZ + " class=1 model=FP-Z1000 power=1",
