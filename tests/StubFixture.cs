@@ -19,6 +19,7 @@ namespace WelmeTor.Tests
         public const string Class1 = "127.0.0.4";
         public const string Class2 = "127.0.0.5";
         public const string OldFpZ = "127.0.0.6";
+        public const string OffFpZuh = "127.0.0.7";
         public const string NoProjector = "127.0.0.99";
         public const string Password = "secret";
         public const int Timeout = 3000;
@@ -38,6 +39,7 @@ namespace WelmeTor.Tests
                 Class1 + " class=1 company=OTHERMAKER model=PX-100 power=0",
                 Class2 + " class=2 company=OTHERMAKER model=PX-200 power=1",
                 OldFpZ + " class=1 model=FP-Z1000 ddp=unknown power=1",
+                OffFpZuh + " class=2 model=FP-ZUH2000 power=0",
             }.Select(SimulatedProjector.Parse), Broadcast);
         }
 

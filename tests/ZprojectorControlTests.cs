@@ -111,7 +111,7 @@ namespace WelmeTor.Tests
         public void SearchFindsTheStandInsProjectorsButNotTheKnownOnes()
         {
             var results = new ConcurrentDictionary<string, SearchResult>();
-            var known = new[] { StubFixture.FpZ, StubFixture.Class1, StubFixture.Class2 };
+            var known = new[] { StubFixture.FpZ, StubFixture.Class1, StubFixture.Class2, StubFixture.OffFpZuh };
             ZprojectorControl.SearchProjectors(StubFixture.Broadcast, 2, r => results[r.IPAddress] = r, known);
             SpinWait.SpinUntil(() => results.Count >= 2, 3000);
 
