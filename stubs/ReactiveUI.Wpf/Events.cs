@@ -71,6 +71,8 @@ namespace System.Windows.Controls
         public static ExpanderEvents Events(this Expander item) => new ExpanderEvents(item);
 
         public static MenuItemEvents Events(this MenuItem item) => new MenuItemEvents(item);
+
+        public static TreeViewEvents Events(this TreeView item) => new TreeViewEvents(item);
     }
 
     public class ControlEvents : FrameworkElementEvents
@@ -111,6 +113,19 @@ namespace System.Windows.Controls
         public IObservable<RoutedEventArgs> Click =>
             Observable.FromEventPattern<RoutedEventHandler, RoutedEventArgs>(h => _data.Click += h, h => _data.Click -= h).Select(x => x.EventArgs);
     }
+
+    public class TreeViewEvents : ControlEvents
+    {
+        private readonly TreeView _data;
+
+        public TreeViewEvents(TreeView data) : base(data)
+        {
+            _data = data;
+        }
+
+        public IObservable<RoutedPropertyChangedEventArgs<object>> SelectedItemChanged =>
+            Observable.FromEventPattern<RoutedPropertyChangedEventHandler<object>, RoutedPropertyChangedEventArgs<object>>(h => _data.SelectedItemChanged += h, h => _data.SelectedItemChanged -= h).Select(x => x.EventArgs);
+    }
 }
 
 namespace System.Windows.Controls.Primitives
@@ -122,6 +137,8 @@ namespace System.Windows.Controls.Primitives
         public static SelectorEvents Events(this Selector item) => new SelectorEvents(item);
 
         public static TextBoxBaseEvents Events(this TextBoxBase item) => new TextBoxBaseEvents(item);
+
+        public static RangeBaseEvents Events(this RangeBase item) => new RangeBaseEvents(item);
     }
 
     public class ButtonBaseEvents : ControlEvents
@@ -161,5 +178,18 @@ namespace System.Windows.Controls.Primitives
 
         public IObservable<TextChangedEventArgs> TextChanged =>
             Observable.FromEventPattern<TextChangedEventHandler, TextChangedEventArgs>(h => _data.TextChanged += h, h => _data.TextChanged -= h).Select(x => x.EventArgs);
+    }
+
+    public class RangeBaseEvents : ControlEvents
+    {
+        private readonly RangeBase _data;
+
+        public RangeBaseEvents(RangeBase data) : base(data)
+        {
+            _data = data;
+        }
+
+        public IObservable<RoutedPropertyChangedEventArgs<double>> ValueChanged =>
+            Observable.FromEventPattern<RoutedPropertyChangedEventHandler<double>, RoutedPropertyChangedEventArgs<double>>(h => _data.ValueChanged += h, h => _data.ValueChanged -= h).Select(x => x.EventArgs);
     }
 }
