@@ -42,7 +42,6 @@ namespace WelmeTor.Tests
 
             var vm = new MainWindowViewModel();
             vm.Initialize();
-            vm.UpdateGroups();
             vm.RestoreSelectedProjectorGroup();
             await vm.GetProjectorStatus(CancellationToken.None);
             return vm;

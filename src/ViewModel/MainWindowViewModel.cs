@@ -42,11 +42,12 @@ namespace WelmeTor.ViewModel
         public string ProductName { get => _productName; set => this.RaiseAndSetIfChanged(ref _productName, value); }
 
         /// <summary>
-        /// 設定を読み込み、通信タイムアウトを反映し、操作ログの受信を開始する
+        /// 設定を読み込んでグループを一覧にし、通信タイムアウトを反映し、操作ログの受信を開始する
         /// </summary>
         public void Initialize()
         {
             Config = ConfigRepository.Load();
+            UpdateGroups();
             ApplyTimeout();
             RegistOperationLogEventHandler();
         }
