@@ -33,8 +33,7 @@ namespace WelmeTor.ViewModel
         public ConfigWindowViewModel(ConfigData config)
         {
             Config = config;
-            _groups = config.Groups.ToList();
-            UpdateSearchStatus();
+            UpdateGroups();
         }
 
         public ConfigData Config { get; }
