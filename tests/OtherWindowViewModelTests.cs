@@ -16,16 +16,10 @@ namespace WelmeTor.Tests
     [Collection("Stub")]
     public class OtherWindowViewModelTests
     {
-        private static async Task<List<Zprojector>> ReadAsync(params Zprojector[] pjs)
-        {
-            await ZprojectorControl.GetBasicInfosAsync(pjs.ToList(), CancellationToken.None);
-            return pjs.ToList();
-        }
-
         [Fact]
         public async Task DetailOfAnFpZ()
         {
-            var vm = new DetailWindowViewModel((await ReadAsync(StubFixture.Projector(StubFixture.FpZ)))[0]);
+            var vm = new DetailWindowViewModel((await StubFixture.ReadAsync(StubFixture.Projector(StubFixture.FpZ)))[0]);
             Assert.Equal(10, vm.FanTargetSpeeds.Count);
             await vm.GetProjectorDetailStatusAsync();
 
@@ -41,7 +35,7 @@ namespace WelmeTor.Tests
         [Fact]
         public async Task DetailOfAnFpZuh()
         {
-            var vm = new DetailWindowViewModel((await ReadAsync(StubFixture.Projector(StubFixture.FpZuh, StubFixture.Password)))[0]);
+            var vm = new DetailWindowViewModel((await StubFixture.ReadAsync(StubFixture.Projector(StubFixture.FpZuh, StubFixture.Password)))[0]);
             Assert.Equal(16, vm.FanInfos.Count);
             await vm.GetProjectorDetailStatusAsync();
 
@@ -57,7 +51,7 @@ namespace WelmeTor.Tests
         [Fact]
         public async Task TraceWritesTheProjectorsThatAreOnToTheTraceFile()
         {
-            var pjs = await ReadAsync(StubFixture.Projector(StubFixture.FpZ), StubFixture.Projector(StubFixture.OffFpZuh),
+            var pjs = await StubFixture.ReadAsync(StubFixture.Projector(StubFixture.FpZ), StubFixture.Projector(StubFixture.OffFpZuh),
                 StubFixture.Projector(StubFixture.Class2));
             var vm = new TraceWindowViewModel(pjs);
             Assert.Equal(new[] { StubFixture.FpZ }, vm.Projectors.Select(p => p.IPAddress));

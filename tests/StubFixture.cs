@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using ProjectorStub;
 using WelmeTor.Model;
 using Xunit;
@@ -48,6 +49,13 @@ namespace WelmeTor.Tests
         public static Zprojector Projector(string address, string password = "")
         {
             return new Zprojector { Name = "PJ " + address, IPAddress = address, Password = password };
+        }
+
+        /// <summary>Reads the projectors' status as the main window does.</summary>
+        public static async Task<List<Zprojector>> ReadAsync(params Zprojector[] pjs)
+        {
+            await ZprojectorControl.GetBasicInfosAsync(pjs.ToList(), System.Threading.CancellationToken.None);
+            return pjs.ToList();
         }
 
         public void Dispose()

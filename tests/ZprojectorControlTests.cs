@@ -21,16 +21,10 @@ namespace WelmeTor.Tests
             _stub = stub;
         }
 
-        private static List<Zprojector> Read(params Zprojector[] pjs)
-        {
-            ZprojectorControl.GetBasicInfosAsync(pjs.ToList(), CancellationToken.None).Wait();
-            return pjs.ToList();
-        }
-
         [Fact]
-        public void InputsAreNamedByClassOrByTheModelsInputTable()
+        public async Task InputsAreNamedByClassOrByTheModelsInputTable()
         {
-            var pjs = Read(StubFixture.Projector(StubFixture.Class1), StubFixture.Projector(StubFixture.Class2),
+            var pjs = await StubFixture.ReadAsync(StubFixture.Projector(StubFixture.Class1), StubFixture.Projector(StubFixture.Class2),
                 StubFixture.Projector(StubFixture.FpZ));
 
             // Class 1: the input type and number.
@@ -48,9 +42,9 @@ namespace WelmeTor.Tests
         }
 
         [Fact]
-        public void AWrongPasswordOrNoProjectorShowsDashes()
+        public async Task AWrongPasswordOrNoProjectorShowsDashes()
         {
-            var pjs = Read(StubFixture.Projector(StubFixture.FpZuh, "wrong"), StubFixture.Projector(StubFixture.NoProjector),
+            var pjs = await StubFixture.ReadAsync(StubFixture.Projector(StubFixture.FpZuh, "wrong"), StubFixture.Projector(StubFixture.NoProjector),
                 StubFixture.Projector(StubFixture.FpZuh, StubFixture.Password));
 
             foreach (var pj in pjs.Take(2))
@@ -67,7 +61,7 @@ namespace WelmeTor.Tests
         [Fact]
         public async Task FpZDetailsDecodeTheErrorLogAndLedWithTheErrorTable()
         {
-            var pj = Read(StubFixture.Projector(StubFixture.FpZ))[0];
+            var pj = (await StubFixture.ReadAsync(StubFixture.Projector(StubFixture.FpZ)))[0];
             await ZprojectorControl.GetDetailInfosAsync(pj);
 
             Assert.True(pj.IsDetailCommandSupport);
@@ -85,7 +79,7 @@ namespace WelmeTor.Tests
         [Fact]
         public async Task AnFpZWithoutAVersionNumberShowsNoDetails()
         {
-            var pj = Read(StubFixture.Projector(StubFixture.OldFpZ))[0];
+            var pj = (await StubFixture.ReadAsync(StubFixture.Projector(StubFixture.OldFpZ)))[0];
             await ZprojectorControl.GetDetailInfosAsync(pj);
 
             Assert.False(pj.IsDetailCommandSupport);
@@ -98,7 +92,7 @@ namespace WelmeTor.Tests
         [Fact]
         public async Task FpZuhErrorLogIsSplitIntoLines()
         {
-            var pj = Read(StubFixture.Projector(StubFixture.FpZuh, StubFixture.Password))[0];
+            var pj = (await StubFixture.ReadAsync(StubFixture.Projector(StubFixture.FpZuh, StubFixture.Password)))[0];
             await ZprojectorControl.GetDetailInfosAsync(pj);
 
             Assert.Equal("V1.02", pj.FirmwareMain);
