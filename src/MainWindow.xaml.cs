@@ -81,7 +81,7 @@ namespace WelmeTor
         private void InitializeCommand(CompositeDisposable disposable)
         {
             //Input Source List
-            _cmbInput
+            this
                 .OneWayBind(ViewModel, viewModel => viewModel.Inputs, view => view._cmbInput.ItemsSource)
                 .DisposeWith(disposable);
 
@@ -172,7 +172,7 @@ namespace WelmeTor
 
         private void InitializeLog(CompositeDisposable disposable)
         {
-            _tbLog
+            this
                 .Bind(ViewModel, viewModel => viewModel.OperationLog, view => view._tbLog.Text)
                 .DisposeWith(disposable);
             _btnLogClear
@@ -477,15 +477,15 @@ namespace WelmeTor
         private void InitializeProjector(CompositeDisposable disposable)
         {
             //コンボボックスにグループ対応の紐づけ
-            _cmbGroup
+            this
               .OneWayBind(ViewModel, viewModel => viewModel.Groups, view => view._cmbGroup.ItemsSource)
               .DisposeWith(disposable);
-            _cmbGroup
+            this
                 .Bind(ViewModel, viewModel => viewModel.SelectedGroup, view => view._cmbGroup.SelectedItem)
                 .DisposeWith(disposable);
           
             //プロジェクター一覧を紐づけ
-            _dgProjector
+            this
               .OneWayBind(ViewModel, viewModel => viewModel.Projectors, view => view._dgProjector.ItemsSource)
               .DisposeWith(disposable);
 
