@@ -23,7 +23,7 @@ namespace WelmeTor.Tests
             return new ProjectorSetting { Name = "PJ " + address, IPAddress = address, Password = password };
         }
 
-        /// <summary>Saves two groups, the second selected, and starts a new view model as MainWindow does.</summary>
+        /// <summary>Saves two groups, the second selected, starts a new view model as MainWindow does and reads the status.</summary>
         private static async Task<MainWindowViewModel> StartAsync()
         {
             var first = new MainWindowViewModel();
@@ -44,6 +44,7 @@ namespace WelmeTor.Tests
             vm.Initialize();
             vm.RestoreSelectedProjectorGroup();
             await vm.GetProjectorStatus(CancellationToken.None);
+            vm.UnregistOperationLogEventHandler();
             return vm;
         }
 
@@ -51,7 +52,6 @@ namespace WelmeTor.Tests
         public async Task StartRestoresTheSavedGroupAndReadsItsStatus()
         {
             var vm = await StartAsync();
-            vm.UnregistOperationLogEventHandler();
 
             Assert.Equal("Room", vm.SelectedGroup.Name);
             Assert.Equal(new[] { "FP-Z1000", "FP-ZUH2000" }, vm.GetDisplayProjectors().Select(p => p.Model));
@@ -63,7 +63,6 @@ namespace WelmeTor.Tests
         public async Task PowerOffThenOn()
         {
             var vm = await StartAsync();
-            vm.UnregistOperationLogEventHandler();
             var pjs = vm.Projectors.Take(1).ToList();
 
             await vm.PowerOff(pjs);
@@ -76,7 +75,6 @@ namespace WelmeTor.Tests
         public async Task InputChangeToAnInputOfTheSelectedProjector()
         {
             var vm = await StartAsync();
-            vm.UnregistOperationLogEventHandler();
             var pj = vm.Projectors[1];
             vm.SelectProjector(pj);
             Assert.Equal(new[] { "RGB", "HDMI 1", "HDMI 2" }, vm.Inputs.Select(i => i.Name));
@@ -91,7 +89,6 @@ namespace WelmeTor.Tests
         public async Task MuteThenMuteOff()
         {
             var vm = await StartAsync();
-            vm.UnregistOperationLogEventHandler();
             var pjs = vm.Projectors.ToList();
 
             await vm.Mute(pjs, MuteType.Audio);
@@ -104,7 +101,6 @@ namespace WelmeTor.Tests
         public async Task OperationLogIsFilledByCommandsAndCleared()
         {
             var vm = await StartAsync();
-            vm.UnregistOperationLogEventHandler();
 
             Assert.Contains(StubFixture.FpZ + ", snd, %1POWR ?", vm.OperationLog);
             Assert.Contains(StubFixture.FpZ + ", rev, %1POWR=1", vm.OperationLog);
@@ -148,7 +144,6 @@ namespace WelmeTor.Tests
         public async Task ExportWithoutPasswordsThenImport()
         {
             var vm = await StartAsync();
-            vm.UnregistOperationLogEventHandler();
             var path = Path.GetTempFileName();
             try
             {
