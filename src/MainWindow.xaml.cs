@@ -294,6 +294,9 @@ namespace WelmeTor
                     {
                         return;
                     }
+                    // The running fetch and the timer are stopped first, so the restore below
+                    // starts the only fetch; the timer is started again afterwards.
+                    Cancel();
                     try
                     {
                         // Order matters here. Import first, then rebuild the group list, then
@@ -307,7 +310,9 @@ namespace WelmeTor
                     {
                         await MessageUtil.ShowMessageBox(MessageId.MSG03010008);
                         ZLogger.Warn(ex, nameof(InitializeContextMenu));
+                        RefreshBasicInformation();
                     }
+                    StartRefreshBasicInformationTimer();
                 })
                 .DisposeWith(disposable);
 
@@ -627,7 +632,15 @@ namespace WelmeTor
         private void OpenManual()
         {
             // The manual is looked for next to the executable and opened by its file association.
-            System.Diagnostics.Process.Start(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), MANUAL_FILE_NAME));
+            // A missing file or viewer is logged and the program goes on.
+            try
+            {
+                System.Diagnostics.Process.Start(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), MANUAL_FILE_NAME));
+            }
+            catch (Exception ex)
+            {
+                ZLogger.Warn(ex, nameof(OpenManual));
+            }
         }
 
         /// <summary>
