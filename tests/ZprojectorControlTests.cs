@@ -59,6 +59,24 @@ namespace WelmeTor.Tests
         }
 
         [Fact]
+        public async Task AnErrorReplyLongerThanSixDevicesShowsADashAndTheReadGoesOn()
+        {
+            _stub[StubFixture.Class2].ErrorStatus = "PJLINK ERRA";
+            try
+            {
+                var pj = (await StubFixture.ReadAsync(StubFixture.Projector(StubFixture.Class2)))[0];
+
+                Assert.Equal("-", pj.Error);
+                Assert.Equal("-", pj.ErrorDetail);
+                Assert.Equal("1234h", pj.LampTime);
+            }
+            finally
+            {
+                _stub[StubFixture.Class2].ErrorStatus = "000000";
+            }
+        }
+
+        [Fact]
         public async Task FpZDetailsDecodeTheErrorLogAndLedWithTheErrorTable()
         {
             var pj = (await StubFixture.ReadAsync(StubFixture.Projector(StubFixture.FpZ)))[0];

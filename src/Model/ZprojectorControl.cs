@@ -849,9 +849,10 @@ namespace WelmeTor.Model
             string[] devices = { "Fan: ", "\nLamp: ", "\nTemp: ", "\nCover: ", "\nFilter: ", "\nOther: " };
 
             StringBuilder detail = new StringBuilder();
-            for (int i = 0; i < errors.Length; i++)
+            for (int i = 0; i < errors.Length && i < devices.Length; i++)
             {
-                // The caption list has six entries, one per device position.
+                // The caption list has six entries, one per device position; a longer reply's
+                // further characters have no caption and are not shown.
                 detail.Append(devices[i]);
                 if (errors[i] == error)
                 {
