@@ -35,7 +35,7 @@ namespace WelmeTor.DataAccess
                     // On connect a PJLink device sends a greeting first; it is read here so the
                     // first reply to Send is not this greeting.
                     byte[] response = new byte[_tcpClient.ReceiveBufferSize];
-                    int bytes = _stream.Read(response, 0, _tcpClient.ReceiveBufferSize);
+                    int bytes = ReadReply(response);
                     string recv = Encoding.ASCII.GetString(response, 0, bytes);
                     recv = recv.Trim();
                     // "PJLINK 0" means no authentication; "PJLINK 1 <random>" supplies the random

@@ -66,6 +66,8 @@ namespace WelmeTor.DataAccess
                 {
                     Log.ZLogger.Warn($"Exception on TcpClient.ConnectAsync: {e.GetType().FullName} - {e.Message}");
                     Log.ZLogger.Warn($"Stack Trace: {e.StackTrace}");
+                    // The failed client is closed before the next try makes a new one.
+                    Close();
 
                     if (IsRetryOver(e, retryCount++, 3) == true)
                     {
@@ -103,9 +105,7 @@ namespace WelmeTor.DataAccess
                 {
                     _stream.Write(data, 0, data.Length);
                     response = new byte[_tcpClient.ReceiveBufferSize];
-                    // A single Read is taken as the whole reply; a reply split over several TCP
-                    // segments gets cut short.
-                    bytes = _stream.Read(response, 0, _tcpClient.ReceiveBufferSize);
+                    bytes = ReadReply(response);
                 }
                 catch (Exception e)
                 {
@@ -145,6 +145,23 @@ namespace WelmeTor.DataAccess
             Log.ZLogger.Trace(projector + ", " + hostname + ", rev, " + result);
 
             return GetValue(type, pjCmd, value, result);
+        }
+
+        /// <summary>
+        /// Reads one reply up to its closing carriage return, as it may come in several TCP
+        /// segments, and returns the number of bytes read.
+        /// </summary>
+        protected int ReadReply(byte[] response)
+        {
+            int bytes = 0;
+            int read;
+            do
+            {
+                read = _stream.Read(response, bytes, response.Length - bytes);
+                bytes += read;
+            } while (read > 0 && Array.IndexOf(response, (byte)'\r', 0, bytes) < 0);
+
+            return bytes;
         }
 
         /// <summary>

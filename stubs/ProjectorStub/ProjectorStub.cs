@@ -39,6 +39,8 @@ namespace ProjectorStub
         /// <summary>FP-Z error log slots 1 to 20; the other slots are empty.</summary>
         public List<string> ErrorLog { get; set; } = new List<string> { "001A_000F_E1010003" };
         public List<string> ErrorLogLines { get; set; } = new List<string> { "2026/01/05 10:00 E101 Fan", "2026/01/06 11:30 E301 Temperature" };
+        /// <summary>Sends each PJLink and FP-Z line in two TCP segments, as a slow network can.</summary>
+        public bool SplitReplies { get; set; }
 
         public bool IsFpZuh => Company == "DRAVONOR" && Model.StartsWith("FP-ZUH");
         public bool IsFpZ => Company == "DRAVONOR" && Model.StartsWith("FP-Z") && !IsFpZuh;
@@ -135,10 +137,16 @@ namespace ProjectorStub
             return null;
         }
 
-        private static Task Write(NetworkStream stream, string text)
+        private static async Task Write(NetworkStream stream, string text, bool split = false)
         {
             var data = Encoding.ASCII.GetBytes(text);
-            return stream.WriteAsync(data, 0, data.Length);
+            int first = split ? data.Length / 2 : data.Length;
+            await stream.WriteAsync(data, 0, first);
+            if (split)
+            {
+                await Task.Delay(20);
+                await stream.WriteAsync(data, first, data.Length - first);
+            }
         }
 
         private async Task ServePjlink(SimulatedProjector pj, NetworkStream stream)
@@ -146,12 +154,12 @@ namespace ProjectorStub
             string random = null;
             if (string.IsNullOrEmpty(pj.Password))
             {
-                await Write(stream, "PJLINK 0\r");
+                await Write(stream, "PJLINK 0\r", pj.SplitReplies);
             }
             else
             {
                 random = Guid.NewGuid().ToString("N").Substring(0, 8);
-                await Write(stream, "PJLINK 1 " + random + "\r");
+                await Write(stream, "PJLINK 1 " + random + "\r", pj.SplitReplies);
             }
             string line;
             while ((line = await ReadLine(stream)) != null)
@@ -172,7 +180,7 @@ namespace ProjectorStub
                 {
                     reply = AnswerPjlink(pj, line.Substring(start));
                 }
-                await Write(stream, reply + "\r");
+                await Write(stream, reply + "\r", pj.SplitReplies);
             }
         }
 
@@ -242,7 +250,7 @@ namespace ProjectorStub
                 else if (TryIndex(item, "FANTG", 10, out index)) value = (2000 + index * 100).ToString();
                 else if (TryIndex(item, "FANSPD", 10, out index)) value = (1990 + index * 100).ToString();
                 else if (TryIndex(item, "ERRLOG", 20, out index)) value = index <= pj.ErrorLog.Count ? pj.ErrorLog[index - 1] : "0x0000_0x0000_0x0000";
-                await Write(stream, (value == null ? (item == null ? "Illegal format" : "Unsupported item") : item + "=" + value) + "\r");
+                await Write(stream, (value == null ? (item == null ? "Illegal format" : "Unsupported item") : item + "=" + value) + "\r", pj.SplitReplies);
             }
         }
 
