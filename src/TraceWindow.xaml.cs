@@ -64,8 +64,9 @@ namespace WelmeTor
             if (msg == 0x112)
             {
                 // System-menu close and move commands, including Alt+F4 and the title-bar close
-                // button, are ignored while a trace runs.
-                if (wParam.ToInt32() == 0xF060 || wParam.ToInt32() == 0xF010)
+                // button, are ignored while a trace runs. The low four bits are used by the system
+                // and masked off.
+                if ((wParam.ToInt32() & 0xFFF0) == 0xF060 || (wParam.ToInt32() & 0xFFF0) == 0xF010)
                 {
                     if (this._wait != null)
                     {

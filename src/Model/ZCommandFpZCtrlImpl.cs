@@ -270,11 +270,10 @@ namespace WelmeTor.Model
                 errorBuilder.Append(divideSymbol);
 
                 // レスポンスに合わせて異常箇所を挿入
-                if (response == ZCommandConstants.DISPLAY_STR_FOR_ZCMD_NOT_SUPPORT_OR_LOADING_FAILED && string.IsNullOrEmpty(response))
+                if (response == ZCommandConstants.DISPLAY_STR_FOR_ZCMD_NOT_SUPPORT_OR_LOADING_FAILED || string.IsNullOrEmpty(response))
                 {
-                    // This branch needs the response to be the not-supported text and also null or
-                    // empty at once, so the code never reaches it unless that text is itself
-                    // empty.
+                    // The not-supported text, or no reply at all, shows the placeholder with that
+                    // text in the middle.
                     errorBuilder.Append("-h-min / " + ZCommandConstants.DISPLAY_STR_FOR_ZCMD_NOT_SUPPORT_OR_LOADING_FAILED + " / -times");
                 }
                 else if (response == "0x0000_0x0000_0x0000")
@@ -283,9 +282,8 @@ namespace WelmeTor.Model
                 }
                 else
                 {
-                    // Any other response is decoded, including the not-supported text, which
-                    // GetDetailErrorDisplayStr turns into the dash placeholder because it does not
-                    // split into three parts.
+                    // Any other response is decoded; one that does not split into three parts
+                    // becomes the dash placeholder in GetDetailErrorDisplayStr.
                     errorBuilder.Append(this.GetDetailErrorDisplayStr(response));
                 }
 
