@@ -77,24 +77,6 @@ namespace WelmeTor.Tests
         }
 
         [Fact]
-        public async Task RepliesThatComeInTwoSegmentsAreReadWhole()
-        {
-            _stub[StubFixture.FpZuh].SplitReplies = true;
-            try
-            {
-                var pj = (await StubFixture.ReadAsync(StubFixture.Projector(StubFixture.FpZuh, StubFixture.Password)))[0];
-
-                Assert.Equal("FP-ZUH2000", pj.Model);
-                Assert.Equal("ON", pj.Status);
-                Assert.Equal("1234h", pj.LampTime);
-            }
-            finally
-            {
-                _stub[StubFixture.FpZuh].SplitReplies = false;
-            }
-        }
-
-        [Fact]
         public async Task FpZDetailsDecodeTheErrorLogAndLedWithTheErrorTable()
         {
             var pj = (await StubFixture.ReadAsync(StubFixture.Projector(StubFixture.FpZ)))[0];

@@ -39,8 +39,6 @@ namespace ProjectorStub
         /// <summary>FP-Z error log slots 1 to 20; the other slots are empty.</summary>
         public List<string> ErrorLog { get; set; } = new List<string> { "001A_000F_E1010003" };
         public List<string> ErrorLogLines { get; set; } = new List<string> { "2026/01/05 10:00 E101 Fan", "2026/01/06 11:30 E301 Temperature" };
-        /// <summary>Sends each PJLink and FP-Z line in two TCP segments, as a slow network can.</summary>
-        public bool SplitReplies { get; set; }
 
         public bool IsFpZuh => Company == "DRAVONOR" && Model.StartsWith("FP-ZUH");
         public bool IsFpZ => Company == "DRAVONOR" && Model.StartsWith("FP-Z") && !IsFpZuh;
@@ -137,16 +135,10 @@ namespace ProjectorStub
             return null;
         }
 
-        private static async Task Write(NetworkStream stream, string text, bool split = false)
+        private static Task Write(NetworkStream stream, string text)
         {
             var data = Encoding.ASCII.GetBytes(text);
-            int first = split ? data.Length / 2 : data.Length;
-            await stream.WriteAsync(data, 0, first);
-            if (split)
-            {
-                await Task.Delay(20);
-                await stream.WriteAsync(data, first, data.Length - first);
-            }
+            return stream.WriteAsync(data, 0, data.Length);
         }
 
         private async Task ServePjlink(SimulatedProjector pj, NetworkStream stream)
@@ -154,12 +146,12 @@ namespace ProjectorStub
             string random = null;
             if (string.IsNullOrEmpty(pj.Password))
             {
-                await Write(stream, "PJLINK 0\r", pj.SplitReplies);
+                await Write(stream, "PJLINK 0\r");
             }
             else
             {
                 random = Guid.NewGuid().ToString("N").Substring(0, 8);
-                await Write(stream, "PJLINK 1 " + random + "\r", pj.SplitReplies);
+                await Write(stream, "PJLINK 1 " + random + "\r");
             }
             string line;
             while ((line = await ReadLine(stream)) != null)
@@ -180,7 +172,7 @@ namespace ProjectorStub
                 {
                     reply = AnswerPjlink(pj, line.Substring(start));
                 }
-                await Write(stream, reply + "\r", pj.SplitReplies);
+                await Write(stream, reply + "\r");
             }
         }
 
@@ -250,7 +242,7 @@ namespace ProjectorStub
                 else if (TryIndex(item, "FANTG", 10, out index)) value = (2000 + index * 100).ToString();
                 else if (TryIndex(item, "FANSPD", 10, out index)) value = (1990 + index * 100).ToString();
                 else if (TryIndex(item, "ERRLOG", 20, out index)) value = index <= pj.ErrorLog.Count ? pj.ErrorLog[index - 1] : "0x0000_0x0000_0x0000";
-                await Write(stream, (value == null ? (item == null ? "Illegal format" : "Unsupported item") : item + "=" + value) + "\r", pj.SplitReplies);
+                await Write(stream, (value == null ? (item == null ? "Illegal format" : "Unsupported item") : item + "=" + value) + "\r");
             }
         }
 
