@@ -12,11 +12,11 @@ namespace WelmeTor
     /// Non-generic base so the XAML root can derive from ReactiveWindow&lt;T&gt;, which XAML cannot
     /// name directly.
     /// </summary>
-    public class VersionlWindowwViewBase : ReactiveWindow<VersionWindowViewModel>
+    public class VersionWindowViewBase : ReactiveWindow<VersionWindowViewModel>
     {
     }
 
-    public partial class VersionWindow : VersionlWindowwViewBase
+    public partial class VersionWindow : VersionWindowViewBase
     {
         public VersionWindow()
         {

@@ -7,9 +7,9 @@ namespace WelmeTor
     /// <summary>
     /// Non-generic subclass so XAML can derive from the generic ReactiveWindow.
     /// </summary>
-    public class DetailWindowwViewBase : ReactiveWindow<DetailWindowViewModel>
+    public class DetailWindowViewBase : ReactiveWindow<DetailWindowViewModel>
     {
-        public DetailWindowwViewBase()
+        public DetailWindowViewBase()
             : base()
         {
         }

@@ -16,7 +16,7 @@ namespace WelmeTor
     /// <summary>
     /// DetailWindow.xaml の相互作用ロジック
     /// </summary>
-    public partial class DetailWindow : DetailWindowwViewBase
+    public partial class DetailWindow : DetailWindowViewBase
     {
         /// <summary>
         /// コンストラクタ
