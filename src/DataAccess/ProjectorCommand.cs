@@ -253,10 +253,9 @@ namespace WelmeTor.DataAccess
     public abstract class ZCommand : ProjectorCommand
     {
         /// <summary>
-        /// This is an instance field despite its s_ prefix, so every instance builds its own table
-        /// in the constructor.
+        /// An instance field, so every instance builds its own table in the constructor.
         /// </summary>
-        protected System.Collections.Generic.Dictionary<PjCommand, string> s_dicGetZCommands;
+        protected System.Collections.Generic.Dictionary<PjCommand, string> _dicGetZCommands;
 
         protected const string DISPLAY_STR_FOR_ERROR_RESPONSE = "-";
 
@@ -279,7 +278,7 @@ namespace WelmeTor.DataAccess
             if (method == PjCommandMethod.Get)
             {
                 // Set requests are not supported and return an empty command.
-                return s_dicGetZCommands[cmd] + value;
+                return _dicGetZCommands[cmd] + value;
             }
 
             return string.Empty;
@@ -306,12 +305,12 @@ namespace WelmeTor.DataAccess
 
         protected override void CreateGetZCommandsDic()
         {
-            if (s_dicGetZCommands != null)
+            if (_dicGetZCommands != null)
             {
                 return;
             }
 
-            s_dicGetZCommands = new System.Collections.Generic.Dictionary<PjCommand, string>()
+            _dicGetZCommands = new System.Collections.Generic.Dictionary<PjCommand, string>()
             {
                 { PjCommand.FirmwareDDP, "GET=VER_DDP" },
                 { PjCommand.FirmwareLAN, "GET=VER_LAN" },
@@ -454,7 +453,7 @@ namespace WelmeTor.DataAccess
         {
             if (method == PjCommandMethod.Get)
             {
-                var command = s_dicGetZCommands[cmd];
+                var command = _dicGetZCommands[cmd];
                 // These two templates hold a {0} slot that value fills, as in FanInfo with "2" ->
                 // "[FANG+FA2?]".
                 if (cmd == PjCommand.FanInfo || cmd == PjCommand.TempBLD)
@@ -472,12 +471,12 @@ namespace WelmeTor.DataAccess
 
         protected override void CreateGetZCommandsDic()
         {
-            if (s_dicGetZCommands != null)
+            if (_dicGetZCommands != null)
             {
                 return;
             }
 
-            s_dicGetZCommands = new System.Collections.Generic.Dictionary<PjCommand, string>()
+            _dicGetZCommands = new System.Collections.Generic.Dictionary<PjCommand, string>()
             {
                 { PjCommand.FirmwareMain, "[FWVR?]" },
                 { PjCommand.FirmwareF_MCU, "[FWMF?]" },

@@ -27,7 +27,7 @@ namespace WelmeTor.Log
         private static string OPERATIONLOG_FILEPATH = Path.Combine(OPERATIONLOG_FOLDERPATH, "Operation.log");
         private const string LOG_DATETIME_FORMAT = "yyyy/MM/dd HH:mm:ss:fff";
 
-        static string s_traceLogFilePathj = string.Empty;
+        static string s_traceLogFilePath = string.Empty;
 
         private const string OPERATIONLOG_FOLDERPATH = "C:/Users/Public/Documents/DRAVONOR/ALREVIO/Log/Operation";
         
@@ -40,7 +40,7 @@ namespace WelmeTor.Log
 
         public static void SetTraceLogFilePath(string filePath)
         {
-            s_traceLogFilePathj = filePath;
+            s_traceLogFilePath = filePath;
         }
 
         public static void Rotation()
@@ -107,9 +107,9 @@ namespace WelmeTor.Log
 
             s_operationLog.Write(OPERATIONLOG_FILEPATH, message);
 
-            if (string.IsNullOrEmpty(s_traceLogFilePathj) == false)
+            if (string.IsNullOrEmpty(s_traceLogFilePath) == false)
             {
-                s_traceLog.Write(s_traceLogFilePathj, message);
+                s_traceLog.Write(s_traceLogFilePath, message);
             }
 
             OnOperation?.Invoke(null, message);

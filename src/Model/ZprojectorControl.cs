@@ -88,8 +88,8 @@ namespace WelmeTor.Model
         ///
         private static readonly ErrorData s_errorData = null;
 
-        // Set系コマンド送信後 responseを受け取りラベルへ反映するまでの待機秒数
-        private static readonly int _pjLinkResponseWaitSecond;
+        // Set系コマンド送信後 responseを受け取りラベルへ反映するまでの待機ミリ秒数
+        private static readonly int _pjLinkResponseWaitMilliseconds;
 
         // static constructor
         static ZprojectorControl()
@@ -106,11 +106,11 @@ namespace WelmeTor.Model
             string waitString = ConfigurationManager.AppSettings["Max Waiting Time For PjLink Cmd "];
 
             if (waitString != null) {
-                _pjLinkResponseWaitSecond = int.Parse(waitString);
+                _pjLinkResponseWaitMilliseconds = int.Parse(waitString);
             } else {
                 // With no setting, each set command waits 2000 ms (2 seconds) before its result is
                 // read back.
-                _pjLinkResponseWaitSecond = 2000;
+                _pjLinkResponseWaitMilliseconds = 2000;
             }
         }
 
@@ -295,7 +295,7 @@ namespace WelmeTor.Model
                 // Set commands are sent to every projector first. Then one shared wait gives the
                 // devices time to apply the change before the state is read back. This keeps the
                 // total delay at one wait, not one per projector.
-                await Task.Delay(_pjLinkResponseWaitSecond);
+                await Task.Delay(_pjLinkResponseWaitMilliseconds);
 
                 foreach (var zprojector in zprojectors)
                 {
@@ -350,7 +350,7 @@ namespace WelmeTor.Model
                     }
                 }
 
-                await Task.Delay(_pjLinkResponseWaitSecond);
+                await Task.Delay(_pjLinkResponseWaitMilliseconds);
 
                 foreach (var zprojector in zprojectors)
                 {
@@ -416,7 +416,7 @@ namespace WelmeTor.Model
                     }
 
                 }
-                await Task.Delay(_pjLinkResponseWaitSecond);
+                await Task.Delay(_pjLinkResponseWaitMilliseconds);
 
                 foreach (var pj in pjs)
                 {
@@ -519,7 +519,7 @@ namespace WelmeTor.Model
                     }
                 }
 
-                await Task.Delay(_pjLinkResponseWaitSecond);
+                await Task.Delay(_pjLinkResponseWaitMilliseconds);
 
                 foreach (var zprojector in zprojectors)
                 {
@@ -589,7 +589,7 @@ namespace WelmeTor.Model
                     }
                 }
 
-                await Task.Delay(_pjLinkResponseWaitSecond);
+                await Task.Delay(_pjLinkResponseWaitMilliseconds);
 
                 foreach (var zprojector in zprojectors)
                 {
