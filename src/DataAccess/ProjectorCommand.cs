@@ -57,8 +57,8 @@ namespace WelmeTor.DataAccess
                     }
                     // Send and receive timeouts each get a third of the connect timeout, as in
                     // 3000 ms -> 1000 ms.
-                    _tcpClient.SendTimeout = (int)(_comTimeout / 3);
-                    _tcpClient.ReceiveTimeout = (int)(_comTimeout / 3);
+                    _tcpClient.SendTimeout = _comTimeout / 3;
+                    _tcpClient.ReceiveTimeout = _comTimeout / 3;
                     _stream = _tcpClient.GetStream();
                     break;
                 }
@@ -389,7 +389,7 @@ namespace WelmeTor.DataAccess
                             if (n == 0)
                                 break;
                             ms.Write(buffer, 0, n);
-                        } while (_stream.DataAvailable || buffer[n - 1] != 93);
+                        } while (_stream.DataAvailable || buffer[n - 1] != ']');
 
                         // GetBuffer returns the whole backing array, so the length is limited to
                         // ms.Length.

@@ -390,7 +390,6 @@ namespace WelmeTor.Model
                 foreach (var pj in pjs)
                 {
                     ProjectorCommand cmd = new PjlinkCommand(pj.IPAddress, pj.Password, ZprojectorControl.Timeout);
-                    string response = string.Empty;
                     try
                     {
                         if (cmd.Open())
@@ -754,7 +753,7 @@ namespace WelmeTor.Model
                     inputList = response.Split(' ');
                     // Only ports found in the model's input table are kept, each named from that
                     // table. Unknown port codes are dropped.
-                    pj.SupportInputs.AddRange(inputList.Where(value => pjInput.ContainsKey(value)).Select(value => new { value, supportinput = new SupportInput(pjInput[value], value) }).Select(c => c.supportinput));
+                    pj.SupportInputs.AddRange(inputList.Where(value => pjInput.ContainsKey(value)).Select(value => new SupportInput(pjInput[value], value)));
                 }
             }
             else if (pj.Class == "1")// Zコマンド制御以外でInputのValue名中の位置が間違っているのを直すため、１、２で取得先を分岐
