@@ -669,7 +669,7 @@ namespace WelmeTor
         private string ShowOpenFileDialg()
         {
             // The open dialog starts with no suggested file name.
-            return CommonDiaglogUtil.ShowOpenFileDialg("", IMPORT_EXPORT_DEFAULT_EXT, IMPORT_EXPORT_FILTER);
+            return CommonDiaglogUtil.ShowOpenFileDialg(IMPORT_DEFAULT_FILENAME, IMPORT_EXPORT_DEFAULT_EXT, IMPORT_EXPORT_FILTER);
         }
 
         /// <summary>

@@ -502,7 +502,7 @@ namespace WelmeTor.DataAccess
         {
             if (IsErrorResponse(response))
             {
-                return "-";
+                return DISPLAY_STR_FOR_ERROR_RESPONSE;
             }
             var cmdBase = GetCommand(method, cmd, value);
             // From "[SSTP?]" the head is "SSTP", so the header looked for is "[SSTP!".

@@ -278,7 +278,7 @@ namespace WelmeTor.Model
                 }
                 else if (response == "0x0000_0x0000_0x0000")
                 {
-                    errorBuilder.Append("No Error");
+                    errorBuilder.Append(ZCommandConstants.DISPLAY_STR_NO_ERROR);
                 }
                 else
                 {
@@ -312,7 +312,7 @@ namespace WelmeTor.Model
             // placeholder with dashes.
             if (responses.Length != 3)
             {
-                return "-h-min / - / -times";
+                return ZCommandConstants.LOAD_FAILED_DETAIL_ERROR_STR;
             }
 
             for (var idx = 0; idx < responses.Length; idx++)
@@ -388,7 +388,7 @@ namespace WelmeTor.Model
             // knows the value, for example "<value>, <description>".
             if (this._errorData.ZpjErrorData.Led.ContainsKey(ledIndicator))
             {
-                ledIndicator += ", " + this._errorData.ZpjErrorData.Led[ledIndicator];
+                ledIndicator += ZCommandConstants.DISPLAY_COMMA + this._errorData.ZpjErrorData.Led[ledIndicator];
             }
 
             pj.LedIndicator = ledIndicator;
